@@ -102,4 +102,23 @@ public class ExplosionCamera : MonoBehaviour
         explosionGlowTintDamping = ownExplosionGlowTintDamping;
         enabled = true;
     }
+	
+    /// <summary>
+    /// Another player's cycle blew up: as ExplodeSelf, but from the opponent values, with the
+    /// starting intensity, spread and blur scaled by factor (smaller for far explosions).
+    /// </summary>
+    public void ExplodeOpponent(float factor)
+    {
+        isExplodeSelf = false;
+        glowEffect.enabled = true;
+        if (motionBlur != null)
+            motionBlur.enabled = true;
+        currentExplosionColor = opponentExplosionColor;
+        currentGlowIntensity = opponentMaxGlowIntensity * factor;
+        currentBlurSpread = opponentMaxBlurSpread * factor;
+        currentMotionBlurAmount = opponentMaxMotionBlurAmount * factor;
+        explosionDamping = opponentExplosionDamping;
+        explosionGlowTintDamping = opponentExplosionGlowTintDamping;
+        enabled = true;
+    }
 }

@@ -6,7 +6,7 @@ using System.Linq;
 [RequireComponent (typeof (NetworkView))]
 public class LevelStatus : MonoBehaviour 
 {
-	private static readonly RenraVelLogger log = new RenraVelLogger(typeof(LevelStatus));
+	private static readonly JCsLogger log = new JCsLogger(typeof(LevelStatus));
 	
 	private static LevelStatus instance = null;
 	

@@ -41,7 +41,7 @@ public class NetworkManager : MonoBehaviour
 
     private bool requestingHostList;
 
-    private static readonly RenraVelLogger log = new RenraVelLogger(typeof(NetworkManager));
+    private static readonly JCsLogger log = new JCsLogger(typeof(NetworkManager));
     private static NetworkManager instance = null;
 
     #region Properties

@@ -3,7 +3,7 @@ using UnityEngine;
 [RequireComponent (typeof(Rigidbody))]
 public class PowerUpCollision : MonoBehaviour
 {
-    private static readonly RenraVelLogger log = new RenraVelLogger(typeof(PowerUpCollision));
+    private static readonly JCsLogger log = new JCsLogger(typeof(PowerUpCollision));
 
     public AudioSource powerUpBounce;
 

@@ -3,7 +3,7 @@ using System.Collections;
 
 public class Projectile : MonoBehaviour {
 	
-	private static readonly RenraVelLogger log = new RenraVelLogger(typeof(Projectile));
+	private static readonly JCsLogger log = new JCsLogger(typeof(Projectile));
 
 	public ParticleEmitter myParticleEmitter;
 	public Light lightSource;
