@@ -467,6 +467,7 @@ public class LevelStatus : MonoBehaviour
 			currentTeam.TeamData.TeamName = PullTeamName();
 			currentTeam.name = string.Format("Team: {0}", currentTeam.TeamData.TeamName);
 			teams[i] = currentTeam;
+			GameData.Instance.Teams.Add(currentTeam.TeamData);
 			
 			StartCoroutine(currentTeam.SpawnCycles(this));
 			
@@ -687,6 +688,12 @@ public class LevelStatus : MonoBehaviour
 			
 			log.Debug("CheckGameOver(): ... checked - now waiting!");
 			yield return new WaitForSeconds(0.5f);
+		}
+		
+		// Offline teams belong to this match only; the multiplayer lobby lists GameData.Teams.
+		if (!GameData.Instance.IsNetworkActive && !GameData.Instance.IsStandaloneServer)
+		{
+			GameData.Instance.Teams.Clear();
 		}
 		
 		if(mainConfiguration != null)

@@ -147,6 +147,8 @@ public class TRaceONTeam : MonoBehaviour
             newCycle.name = "Cycle: " + parameters.PlayerData.PlayerName;
 
             teamMembers.Add(parameters);
+            TeamData.TeamMembers.Add(parameters.PlayerData);
+            parameters.PlayerData.Team = TeamData;
 
             // Fire a little effect
             ExplosionCamera eC = (ExplosionCamera)teamSpawnCamera.GetComponent(typeof(ExplosionCamera));
