@@ -102,7 +102,7 @@ public class ExplosionCamera : MonoBehaviour
         explosionGlowTintDamping = ownExplosionGlowTintDamping;
         enabled = true;
     }
-	
+
     /// <summary>
     /// Another player's cycle blew up: as ExplodeSelf, but from the opponent values, with the
     /// starting intensity, spread and blur scaled by factor (smaller for far explosions).
