@@ -280,6 +280,8 @@ namespace Example
             emitter.maxEnergy = seconds;
             ParticleAnimator animator = (ParticleAnimator)burst.AddComponent(typeof(ParticleAnimator));
             animator.autodestruct = true;
+            // The particles' renderer: the screen shows the burst while it lives
+            burst.AddComponent(typeof(MeshRenderer));
             AddSound(burst, name, seconds, false);
             return burst;
         }
@@ -310,6 +312,7 @@ namespace Example
             shotCollider.isTrigger = true;
             shotCollider.size = new Vector3(0.5f, 0.5f, 1);
             shot.myParticleEmitter = (ParticleEmitter)projectile.AddComponent(typeof(ParticleEmitter));
+            projectile.AddComponent(typeof(MeshRenderer));
             shot.lightSource = (Light)projectile.AddComponent(typeof(Light));
             shot.soundBounce = Sound(projectile, "ProjectileBounce", 0.5f, false);
             shot.soundExplosionNormal = Sound(projectile, "ProjectileExplosion", 1, false);

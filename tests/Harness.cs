@@ -59,9 +59,10 @@ namespace Tests
         }
 
         /// <summary>
-        /// Configure, pick the mode by its toggle, play, and wait until the level runs.
+        /// Configure, pick the mode by its toggle, play, and wait until the level runs (for
+        /// <paramref name="seconds"/> after the click).
         /// </summary>
-        public static void Play(string modeToggle)
+        public static void Play(string modeToggle, float seconds = 12)
         {
             Frames(1);
             Click("[C]onfigure");
@@ -72,7 +73,7 @@ namespace Tests
                 Frames(1);
             }
             Click("[P]lay");
-            Wait(12);
+            Wait(seconds);
         }
 
         public static bool Logged(string text)
