@@ -11,12 +11,15 @@ namespace Example
     /// paced to real time and takes commands from standard input, one a line:
     /// frames N, wait S, key NAME, hold NAME, release NAME, click TEXT, type N TEXT, slide N VALUE,
     /// gui, objects. Blank lines and lines starting with # are skipped; the input's end quits.
-    /// Options: --server (the headless standalone server), --debug (debug log lines).
+    /// Options: --server (the headless standalone server, which runs frames between commands too),
+    /// --debug (debug log lines).
     /// </summary>
     public static class Program
     {
         private static readonly Stopwatch clock = new Stopwatch();
         private static long framesRun;
+        private static readonly System.Collections.Concurrent.ConcurrentQueue<string> input = new System.Collections.Concurrent.ConcurrentQueue<string>();
+        private static volatile bool inputEnded;
 
         public static int Main(string[] args)
         {
@@ -35,9 +38,30 @@ namespace Example
             Engine.LoadLevelNow("Startup");
             clock.Start();
 
-            string line;
-            while (!Engine.HasQuit && (line = Console.ReadLine()) != null)
+            // The standalone server runs frames while it waits for a command; a player only on command.
+            Thread reader = new Thread(ReadInput);
+            reader.IsBackground = true;
+            reader.Start();
+            while (!Engine.HasQuit)
             {
+                bool ended = inputEnded;
+                string line;
+                if (!input.TryDequeue(out line))
+                {
+                    if (ended)
+                    {
+                        break;
+                    }
+                    if (Scenes.StandaloneServer)
+                    {
+                        Frames(1);
+                    }
+                    else
+                    {
+                        Thread.Sleep(1);
+                    }
+                    continue;
+                }
                 line = line.Trim();
                 if (line.Length == 0 || line.StartsWith("#"))
                 {
@@ -54,6 +78,16 @@ namespace Example
             }
             Engine.Shutdown();
             return 0;
+        }
+
+        private static void ReadInput()
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                input.Enqueue(line);
+            }
+            inputEnded = true;
         }
 
         private static void Run(string line)

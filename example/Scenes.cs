@@ -112,6 +112,7 @@ namespace Example
             level.cameraCutScene = (Camera)cutSceneCamera.GetComponent(typeof(Camera));
             level.cameraOverview = (Camera)overviewCamera.GetComponent(typeof(Camera));
             level.mySkin = skin;
+            level.disableHUD = StandaloneServer;
             level.teamPrefab = teamPrefab;
             level.teamSinglePrefab = teamSinglePrefab;
             level.players = new CycleParameters[0];
@@ -221,6 +222,8 @@ namespace Example
             solid.transform.localScale = size;
             solid.AddComponent(typeof(BoxCollider));
             solid.AddComponent(typeof(MeshRenderer));
+            // The server names what a cycle crashed into by its view
+            solid.AddComponent(typeof(NetworkView));
             return solid;
         }
 

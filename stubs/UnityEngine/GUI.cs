@@ -497,13 +497,19 @@ namespace UnityEngine
 
         /// <summary>
         /// A window: records the title, then calls <paramref name="func"/> at once so its controls
-        /// follow, indented. Returns <paramref name="clientRect"/>.
+        /// follow, indented. Returns <paramref name="clientRect"/>. Key events go to a window only
+        /// while one of its controls has the focus; otherwise it sees a repaint event.
         /// </summary>
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
         {
             GUIHost.Record("window", text);
             if (func != null)
             {
+                Event frameEvent = Event.current;
+                if (frameEvent.type == EventType.KeyDown && GUIHost.FocusedControl == "")
+                {
+                    Event.current = new Event();
+                }
                 GUIHost.EnterWindow();
                 try
                 {
@@ -512,6 +518,7 @@ namespace UnityEngine
                 finally
                 {
                     GUIHost.LeaveWindow();
+                    Event.current = frameEvent;
                 }
             }
             return clientRect;
