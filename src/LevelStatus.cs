@@ -239,6 +239,7 @@ public class LevelStatus : MonoBehaviour
 		{
 			playerParams.PlayerData.PlayerName = mainConfiguration.PlayerSelfData.PlayerName;
 			playerParams.PlayerData.WallColor = mainConfiguration.PlayerSelfData.WallColor;
+			playerParams.name = string.Format("Cycle: {0}", playerParams.PlayerData.PlayerName);
 		}
 		else
 		{
