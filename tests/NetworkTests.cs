@@ -206,6 +206,8 @@ namespace Tests
                 var chat = peers.Gui(bob);
                 Assert.Contains("  [label] Alice: Team divide!", chat);
                 Assert.Contains("  [label] Team Team 1 won!", chat);
+                Assert.Empty(Engine.Errors);
+                Assert.Equal(0, peers.Count("Exception"));
             }
         }
     }

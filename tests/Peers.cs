@@ -96,6 +96,14 @@ namespace Tests
             return child;
         }
 
+        /// <summary>
+        /// How many lines with this text the child programs printed, all together.
+        /// </summary>
+        public int Count(string text)
+        {
+            return children.Sum(c => c.Count(text));
+        }
+
         public Child Master()
         {
             return Start("stubs/MasterServer", "MasterServer.dll", "", "Master server listening on 127.0.0.1:23457");

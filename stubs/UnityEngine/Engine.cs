@@ -284,9 +284,19 @@ namespace UnityEngine
         {
             List<Behaviour> waiting = new List<Behaviour>(pendingAwake);
             pendingAwake.Clear();
-            foreach (Behaviour b in waiting)
+            AwakeAll(waiting);
+        }
+
+        /// <summary>
+        /// Awakes the scripts of the objects that are active now, even where an earlier Awake of
+        /// the same batch deactivates them.
+        /// </summary>
+        private static void AwakeAll(List<Behaviour> scripts)
+        {
+            List<Behaviour> active = scripts.FindAll(delegate(Behaviour b) { return b.gameObject.active; });
+            foreach (Behaviour b in active)
             {
-                AwakeBehaviour(b);
+                AwakeBehaviour(b, true);
             }
         }
 
@@ -308,7 +318,12 @@ namespace UnityEngine
 
         private static void AwakeBehaviour(Behaviour b)
         {
-            if (b.awoken || b.destroyed || b.gameObject.isPrefab || b.gameObject.destroyed || !b.gameObject.active)
+            AwakeBehaviour(b, b.gameObject.active);
+        }
+
+        private static void AwakeBehaviour(Behaviour b, bool active)
+        {
+            if (b.awoken || b.destroyed || b.gameObject.isPrefab || b.gameObject.destroyed || !active)
             {
                 return;
             }
@@ -667,11 +682,7 @@ namespace UnityEngine
             {
                 deferAwake--;
             }
-            pendingAwake.RemoveAll(delegate(Behaviour b) { return awakeList.Contains(b); });
-            foreach (Behaviour b in awakeList)
-            {
-                AwakeBehaviour(b);
-            }
+            AwakeAll(awakeList);
             object result;
             map.TryGetValue(original, out result);
             return (Object)result;
