@@ -62,8 +62,9 @@ namespace Example
                     }
                     continue;
                 }
-                line = line.Trim();
-                if (line.Length == 0 || line.StartsWith("#"))
+                // The end stays: a button's text may end in spaces (the colour swatches).
+                line = line.TrimStart();
+                if (line.TrimEnd().Length == 0 || line.StartsWith("#"))
                 {
                     continue;
                 }

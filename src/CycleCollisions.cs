@@ -177,6 +177,11 @@ public class CycleCollisions : MonoBehaviour
             cycleParameters.levelStatus.ShowSystemMessage(message);
         }
 
+        // Walls go before the object is destroyed, since this component is destroyed with it.
+        moveCycleDigitally.RemoveWalls(true, false);
+
+        Destroy(gameObject);
+
         // The server is headless, so explosion and camera work are client only.
         if (!GameData.Instance.IsStandaloneServer)
         {
@@ -231,9 +236,5 @@ public class CycleCollisions : MonoBehaviour
             }
         }
 
-        // Walls go before the object is destroyed, since this component is destroyed with it.
-        moveCycleDigitally.RemoveWalls(true, false);
-
-        Destroy(gameObject);
     }
 }

@@ -249,6 +249,12 @@ namespace Tests
             Harness.Key("x");
             Crash(player, "shot himself", s => s.ShotSelf, true);
             Assert.True(opponent.PlayerData.IsAlive);
+
+            // Another's crash while the camera follows nothing still removes that cycle
+            ((SmoothFollowSide)LevelStatus.Instance.cameraMain.GetComponent(typeof(SmoothFollowSide))).target = null;
+            Place(opponent, new Vector3(16, 0.6f, 199.5f), 0);
+            Harness.Frames(2);
+            Assert.True(opponent == null);
         }
 
         /// <summary>

@@ -237,10 +237,13 @@ namespace UnityEngine
             return result;
         }
 
-        internal static float Slider(float value)
+        /// <summary>
+        /// A slid value stays between the slider's ends, as the engine's slider keeps it.
+        /// </summary>
+        internal static float Slider(float value, float end1, float end2)
         {
             int n = fieldCount++;
-            float result = TakeSlide(n, value);
+            float result = Mathf.Clamp(TakeSlide(n, value), Mathf.Min(end1, end2), Mathf.Max(end1, end2));
             Record("slider " + n, Format(result));
             return result;
         }

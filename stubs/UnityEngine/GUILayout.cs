@@ -130,13 +130,13 @@ namespace UnityEngine
         /// <summary>A horizontal slider; returns <paramref name="value"/>, or the slid value.</summary>
         public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options)
         {
-            return GUIHost.Slider(value);
+            return GUIHost.Slider(value, leftValue, rightValue);
         }
 
         /// <summary>A vertical slider; returns <paramref name="value"/>, or the slid value.</summary>
         public static float VerticalSlider(float value, float topValue, float bottomValue, params GUILayoutOption[] options)
         {
-            return GUIHost.Slider(value);
+            return GUIHost.Slider(value, topValue, bottomValue);
         }
 
         /// <summary>Empty space (records nothing).</summary>
