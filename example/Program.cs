@@ -10,7 +10,8 @@ namespace Example
     /// The engine's part of starting the game: registers the scenes, loads Startup, runs frames
     /// paced to real time and takes commands from standard input, one a line:
     /// frames N, wait S, key NAME, hold NAME, release NAME, click TEXT, type N TEXT, slide N VALUE,
-    /// gui, objects. Blank lines and lines starting with # are skipped; the input's end quits.
+    /// mouse down|drag|up X Y, gui, objects. Blank lines and lines starting with # are skipped; the
+    /// input's end quits.
     /// Options: --server (the headless standalone server, which runs frames between commands too),
     /// --debug (debug log lines).
     /// </summary>
@@ -122,6 +123,11 @@ namespace Example
                 case "slide":
                     string[] slid = rest.Split(' ');
                     GUIHost.Slide(int.Parse(slid[0]), float.Parse(slid[1], CultureInfo.InvariantCulture));
+                    break;
+                case "mouse":
+                    string[] mouse = rest.Split(' ');
+                    EventType kind = mouse[0] == "down" ? EventType.MouseDown : (mouse[0] == "up" ? EventType.MouseUp : EventType.MouseDrag);
+                    UnityEngine.Event.Mouse(kind, new Vector2(float.Parse(mouse[1], CultureInfo.InvariantCulture), float.Parse(mouse[2], CultureInfo.InvariantCulture)));
                     break;
                 case "gui":
                     foreach (string control in GUIHost.LastFrame)

@@ -160,6 +160,16 @@ namespace Tests
                 peers.Key("return");
                 Assert.Equal("", GUIHost.FocusedControl);
 
+                // The window resizes from its corner and drags by its body
+                EventType[] kinds = { EventType.MouseDown, EventType.MouseDrag, EventType.MouseUp };
+                float[,] at = { { 405, 785 }, { 505, 755 }, { 505, 755 }, { 100, 600 }, { 150, 550 }, { 150, 550 } };
+                for (int i = 0; i < 6; i++)
+                {
+                    Event.Mouse(kinds[i % 3], new Vector2(at[i, 0], at[i, 1]));
+                    peers.Run(0.05f);
+                }
+                Assert.True(Peers.Shows("[window] Chat (x:60.00, y:490.00, width:495.00, height:215.00)"));
+
                 bob.Send("key return", "frames 2", "type " + Peers.ChatField(peers.Gui(bob)) + " Hi Alice", "frames 2", "key return", "wait 3");
                 bool sound = false;
                 Assert.True(peers.Until(() => (sound |= SoundManager.Instance.chatMsgArrived.isPlaying) && Peers.Shows("Bob: Hi Alice"), 10));

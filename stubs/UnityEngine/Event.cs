@@ -43,6 +43,25 @@ namespace UnityEngine
         /// <summary>Mouse position in GUI coordinates.</summary>
         public Vector2 mousePosition { get; set; }
 
+        /// <summary>How far the mouse moved since the last mouse event.</summary>
+        public Vector2 delta { get; set; }
+
+        private static Event pendingMouse;
+        private static Vector2 lastMouse;
+
+        /// <summary>
+        /// The host's mouse: the next frame's event is this mouse event (down, drag or up) at
+        /// this screen position.
+        /// </summary>
+        public static void Mouse(EventType type, Vector2 position)
+        {
+            pendingMouse = new Event();
+            pendingMouse.type = type;
+            pendingMouse.mousePosition = position;
+            pendingMouse.delta = position - lastMouse;
+            lastMouse = position;
+        }
+
         /// <summary>Marks the event as handled: its type becomes Used.</summary>
         public void Use()
         {
@@ -55,7 +74,8 @@ namespace UnityEngine
         /// </summary>
         public static void SetForFrame(KeyCode keyDown)
         {
-            Event frameEvent = new Event();
+            Event frameEvent = pendingMouse ?? new Event();
+            pendingMouse = null;
             if (keyDown != KeyCode.None)
             {
                 frameEvent.type = EventType.KeyDown;

@@ -17,7 +17,7 @@ namespace UnityEngine
     /// <item><c>[textfield N] value</c>: a text field and the text it returns.</item>
     /// <item><c>[slider N] 0.50</c>: a horizontal or vertical slider and the value it returns, two decimals.</item>
     /// <item><c>[scrollbar N] 0.00 size 5.00</c>: GUI.HorizontalScrollbar, its returned value and its thumb size.</item>
-    /// <item><c>[window] title</c>: a window; the lines its window function draws follow at once, indented two spaces per window level.</item>
+    /// <item><c>[window] title (x:10.00, y:540.00, width:400.00, height:250.00)</c>: a window and where it is; the lines its window function draws follow at once, indented two spaces per window level.</item>
     /// </list>
     /// An empty text leaves the bracket alone (<c>[box]</c>); a line break inside a text shows as <c>\n</c>.
     /// N numbers text fields, sliders and scrollbars in one sequence per frame, from 0.
@@ -500,12 +500,13 @@ namespace UnityEngine
 
         /// <summary>
         /// A window: records the title, then calls <paramref name="func"/> at once so its controls
-        /// follow, indented. Returns <paramref name="clientRect"/>. Key events go to a window only
-        /// while one of its controls has the focus; otherwise it sees a repaint event.
+        /// follow, indented. Returns <paramref name="clientRect"/>, moved by a drag (DragWindow). Key
+        /// events go to a window only while one of its controls has the focus; otherwise it sees a
+        /// repaint event. Mouse events come in the window's own coordinates.
         /// </summary>
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
         {
-            GUIHost.Record("window", text);
+            GUIHost.Record("window", text + " " + clientRect);
             if (func != null)
             {
                 Event frameEvent = Event.current;
@@ -513,6 +514,15 @@ namespace UnityEngine
                 {
                     Event.current = new Event();
                 }
+                else if (frameEvent.type == EventType.MouseDown || frameEvent.type == EventType.MouseDrag || frameEvent.type == EventType.MouseUp)
+                {
+                    // Inside the window the mouse is in the window's own coordinates.
+                    Event.current = new Event();
+                    Event.current.type = frameEvent.type;
+                    Event.current.delta = frameEvent.delta;
+                    Event.current.mousePosition = frameEvent.mousePosition - clientRect.position;
+                }
+                dragBy = Vector2.zero;
                 GUIHost.EnterWindow();
                 try
                 {
@@ -523,6 +533,8 @@ namespace UnityEngine
                     GUIHost.LeaveWindow();
                     Event.current = frameEvent;
                 }
+                clientRect.x += dragBy.x;
+                clientRect.y += dragBy.y;
             }
             return clientRect;
         }
@@ -538,9 +550,18 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>Makes part of the window draggable (does nothing here).</summary>
+        private static Vector2 dragBy;
+
+        /// <summary>
+        /// Makes part of the window draggable: a mouse drag that starts in it moves the window.
+        /// </summary>
         public static void DragWindow(Rect position)
         {
+            Event e = Event.current;
+            if (e.type == EventType.MouseDrag && position.Contains(e.mousePosition - e.delta))
+            {
+                dragBy = e.delta;
+            }
         }
 
         /// <summary>Names the next control (names are not kept here).</summary>
