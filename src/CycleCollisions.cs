@@ -235,6 +235,5 @@ public class CycleCollisions : MonoBehaviour
                 sfsNew.ExplosionCameraScale();
             }
         }
-
     }
 }
