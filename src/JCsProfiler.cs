@@ -4,6 +4,8 @@
 /// </summary>
 public class JCsProfiler
 {
+    private static readonly JCsLogger log = new JCsLogger(typeof(JCsProfiler));
+
     private static JCsProfiler instance;
 
     public static JCsProfiler Instance

@@ -6,6 +6,8 @@ using UnityEngine;
 [AddComponentMenu("Camera-Control/Smooth Follow Map")]
 public class SmoothFollowMap : MonoBehaviour
 {
+    private static readonly JCsLogger log = new JCsLogger(typeof(SmoothFollowMap));
+
     public Transform target;
     public float height = 150.0f;
 

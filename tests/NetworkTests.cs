@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
@@ -125,8 +126,8 @@ namespace Tests
                 peers.Click("Join");
                 GUIHost.Type(Peers.Field("Team 1"), "Red Team");
                 Assert.True(peers.Until(() => Peers.Shows("There must be at least 2 teams for a multiplayer session!"), 3));
-                var lobby = peers.Gui(bob);
-                Assert.Contains("[label] Red Team", lobby);
+                List<string> lobby = null;
+                Assert.True(peers.Until(() => (lobby = peers.Gui(bob)).Contains("[label] Red Team"), 5));
                 Assert.Contains("[label] Alice", lobby);
 
                 bob.Send("click Join", "wait 3");
@@ -136,9 +137,8 @@ namespace Tests
                 peers.Click("Leave");
                 peers.Click("-");
                 Assert.Empty(GameData.Instance.Teams);
-                lobby = peers.Gui(bob);
+                Assert.True(peers.Until(() => (lobby = peers.Gui(bob)).Contains("[label] Click + to create first team!"), 5));
                 Assert.DoesNotContain("[label] Red Team", lobby);
-                Assert.Contains("[label] Click + to create first team!", lobby);
             }
         }
 
@@ -156,7 +156,7 @@ namespace Tests
                 peers.Run(0.05f);
                 peers.Key("return");
                 Assert.True(Peers.Shows("You: Hello Bob"));
-                Assert.Contains("  [label] Alice: Hello Bob", peers.Gui(bob));
+                Assert.True(peers.Until(() => peers.Gui(bob).Contains("  [label] Alice: Hello Bob"), 5));
                 peers.Key("return");
                 Assert.Equal("", GUIHost.FocusedControl);
 
@@ -206,7 +206,7 @@ namespace Tests
                 peers.Run(1.5f);
                 peers.Key("right");
                 peers.Key("down");
-                Assert.Contains(peers.Gui(carol), l => l.Contains("Active teams: 2, Players alive: 2"));
+                Assert.True(peers.Until(() => peers.Gui(carol).Exists(l => l.Contains("Active teams: 2, Players alive: 2")), 5));
 
                 Assert.True(peers.Until(() => Peers.Shows("Team Team 1 won!"), 15));
                 Assert.True(peers.Until(() => Application.loadedLevelName == "Startup" && NetworkManager.Instance.Players.Exists(p => p.PlayerName == "Bob" && p.Stats.Loses == 1), 10));
