@@ -692,7 +692,7 @@ public class LevelStatus : MonoBehaviour
 		}
 		
 		// Offline teams belong to this match only; the multiplayer lobby lists GameData.Teams.
-		if (!GameData.Instance.IsNetworkActive && !GameData.Instance.IsStandaloneServer)
+		if (!GameData.Instance.IsNetworkActive)
 		{
 			GameData.Instance.Teams.Clear();
 		}
