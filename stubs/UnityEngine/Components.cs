@@ -59,11 +59,6 @@ namespace UnityEngine
             set { ownMaterial = value; }
         }
 
-        public Material sharedMaterial
-        {
-            get { return ownMaterial; }
-            set { ownMaterial = value; }
-        }
     }
 
     /// <summary>
@@ -78,9 +73,6 @@ namespace UnityEngine
     /// </summary>
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60f;
-        public float depth;
-        public Color backgroundColor = Color.black;
     }
 
     /// <summary>
@@ -119,7 +111,6 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
-        public bool playOnAwake;
         private bool playing;
         private float startedAt;
 
@@ -164,7 +155,6 @@ namespace UnityEngine
     {
         public bool emit = true;
         public bool oneShot;
-        public bool enabled = true;
         public float minEnergy = 1f;
         public float maxEnergy = 1f;
         public float minEmission = 10f;

@@ -68,11 +68,6 @@ namespace UnityEngine
             return sceneBuilders.ContainsKey(name);
         }
 
-        internal static string SceneName(int index)
-        {
-            return sceneNames[index];
-        }
-
         /// <summary>
         /// Forgets every object, coroutine, input and time, so a test starts anew (scenes stay).
         /// </summary>
@@ -483,17 +478,6 @@ namespace UnityEngine
             coroutines.Add(co);
             Advance(co);
             return co;
-        }
-
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (Coroutine co in coroutines)
-            {
-                if (co.owner == owner)
-                {
-                    co.finished = true;
-                }
-            }
         }
 
         private static void Advance(Coroutine co)
@@ -909,11 +893,6 @@ namespace UnityEngine
         public static void LoadLevel(string name)
         {
             Engine.RequestLevel(name);
-        }
-
-        public static void LoadLevel(int index)
-        {
-            Engine.RequestLevel(Engine.SceneName(index));
         }
 
         public static bool CanStreamedLevelBeLoaded(string levelName)

@@ -62,12 +62,6 @@ namespace UnityEngine
             lastMouse = position;
         }
 
-        /// <summary>Marks the event as handled: its type becomes Used.</summary>
-        public void Use()
-        {
-            type = EventType.Used;
-        }
-
         /// <summary>
         /// Called by the frame loop before OnGUI: KeyCode.None gives a Repaint event, any other key
         /// a KeyDown event with that key.

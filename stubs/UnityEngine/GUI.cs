@@ -133,25 +133,6 @@ namespace UnityEngine
             return false;
         }
 
-        /// <summary>
-        /// Forgets everything: both records, pending input, focus, the current event and the GUI state.
-        /// </summary>
-        public static void Reset()
-        {
-            lines = new List<string>();
-            texts = new List<string>();
-            lastFrame = new List<string>().AsReadOnly();
-            lastTexts = new List<string>();
-            fieldCount = 0;
-            windowDepth = 0;
-            pendingClicks.Clear();
-            pendingTypes.Clear();
-            pendingSlides.Clear();
-            focusedControl = "";
-            Event.current = new Event();
-            GUI.ResetState();
-        }
-
         internal static void Record(string kind, string text)
         {
             string shown = text ?? "";
@@ -372,12 +353,6 @@ namespace UnityEngine
             enabled = true;
         }
 
-        /// <summary>A text label.</summary>
-        public static void Label(Rect position, string text)
-        {
-            GUIHost.Static("label", text);
-        }
-
         /// <summary>A text label with a style.</summary>
         public static void Label(Rect position, string text, GUIStyle style)
         {
@@ -402,12 +377,6 @@ namespace UnityEngine
             GUIHost.Static("label", image);
         }
 
-        /// <summary>A label showing a texture, with a style.</summary>
-        public static void Label(Rect position, Texture image, GUIStyle style)
-        {
-            GUIHost.Static("label", image);
-        }
-
         /// <summary>A box with text.</summary>
         public static void Box(Rect position, string text)
         {
@@ -420,30 +389,6 @@ namespace UnityEngine
             GUIHost.Static("box", text);
         }
 
-        /// <summary>A box with text or an image.</summary>
-        public static void Box(Rect position, GUIContent content)
-        {
-            GUIHost.Static("box", content);
-        }
-
-        /// <summary>A box with text or an image, with a style.</summary>
-        public static void Box(Rect position, GUIContent content, GUIStyle style)
-        {
-            GUIHost.Static("box", content);
-        }
-
-        /// <summary>A box showing a texture.</summary>
-        public static void Box(Rect position, Texture image)
-        {
-            GUIHost.Static("box", image);
-        }
-
-        /// <summary>A box showing a texture, with a style.</summary>
-        public static void Box(Rect position, Texture image, GUIStyle style)
-        {
-            GUIHost.Static("box", image);
-        }
-
         /// <summary>A button; true in the pass where it is clicked.</summary>
         public static bool Button(Rect position, string text)
         {
@@ -454,30 +399,6 @@ namespace UnityEngine
         public static bool Button(Rect position, string text, GUIStyle style)
         {
             return GUIHost.Button(text);
-        }
-
-        /// <summary>A button with text or an image; true in the pass where it is clicked.</summary>
-        public static bool Button(Rect position, GUIContent content)
-        {
-            return GUIHost.Button(content);
-        }
-
-        /// <summary>A button with text or an image and a style; true in the pass where it is clicked.</summary>
-        public static bool Button(Rect position, GUIContent content, GUIStyle style)
-        {
-            return GUIHost.Button(content);
-        }
-
-        /// <summary>A button showing a texture; true in the pass where it is clicked.</summary>
-        public static bool Button(Rect position, Texture image)
-        {
-            return GUIHost.Button(image);
-        }
-
-        /// <summary>A button showing a texture, with a style; true in the pass where it is clicked.</summary>
-        public static bool Button(Rect position, Texture image, GUIStyle style)
-        {
-            return GUIHost.Button(image);
         }
 
         /// <summary>
@@ -539,17 +460,6 @@ namespace UnityEngine
             return clientRect;
         }
 
-        /// <summary>A window with a style; see <see cref="Window(int, Rect, WindowFunction, string)"/>.</summary>
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style)
-        {
-            return Window(id, clientRect, func, text);
-        }
-
-        /// <summary>Makes the whole window draggable (does nothing here).</summary>
-        public static void DragWindow()
-        {
-        }
-
         private static Vector2 dragBy;
 
         /// <summary>
@@ -581,11 +491,6 @@ namespace UnityEngine
             GUIHost.FocusedControl = "";
         }
 
-        /// <summary>The name of the focused control, or "".</summary>
-        public static string GetNameOfFocusedControl()
-        {
-            return GUIHost.FocusedControl;
-        }
     }
 
     /// <summary>

@@ -18,11 +18,6 @@ namespace UnityEngine
             this.value = value;
         }
 
-        /// <summary>The hint as text, e.g. "Width(120)".</summary>
-        public override string ToString()
-        {
-            return kind + "(" + value.ToString(CultureInfo.InvariantCulture) + ")";
-        }
     }
 
     /// <summary>
@@ -55,18 +50,6 @@ namespace UnityEngine
             GUIHost.Static("label", content);
         }
 
-        /// <summary>A box with text.</summary>
-        public static void Box(string text, params GUILayoutOption[] options)
-        {
-            GUIHost.Static("box", text);
-        }
-
-        /// <summary>A box with text and a style.</summary>
-        public static void Box(string text, GUIStyle style, params GUILayoutOption[] options)
-        {
-            GUIHost.Static("box", text);
-        }
-
         /// <summary>A button; true in the pass where it is clicked.</summary>
         public static bool Button(string text, params GUILayoutOption[] options)
         {
@@ -85,20 +68,8 @@ namespace UnityEngine
             return GUIHost.Button(content);
         }
 
-        /// <summary>A button with text or an image and a style; true in the pass where it is clicked.</summary>
-        public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options)
-        {
-            return GUIHost.Button(content);
-        }
-
         /// <summary>A toggle; returns <paramref name="value"/>, flipped in the pass where it is clicked.</summary>
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options)
-        {
-            return GUIHost.Toggle(value, text);
-        }
-
-        /// <summary>A toggle with a style; returns <paramref name="value"/>, flipped in the pass where it is clicked.</summary>
-        public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options)
         {
             return GUIHost.Toggle(value, text);
         }
@@ -119,12 +90,6 @@ namespace UnityEngine
         public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options)
         {
             return GUIHost.TextField(text, -1);
-        }
-
-        /// <summary>A text field with a style; typed text is cut to <paramref name="maxLength"/> characters.</summary>
-        public static string TextField(string text, int maxLength, GUIStyle style, params GUILayoutOption[] options)
-        {
-            return GUIHost.TextField(text, maxLength);
         }
 
         /// <summary>A horizontal slider; returns <paramref name="value"/>, or the slid value.</summary>
@@ -154,11 +119,6 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>Starts a row with a style (records nothing).</summary>
-        public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options)
-        {
-        }
-
         /// <summary>Ends a row.</summary>
         public static void EndHorizontal()
         {
@@ -166,11 +126,6 @@ namespace UnityEngine
 
         /// <summary>Starts a column (records nothing).</summary>
         public static void BeginVertical(params GUILayoutOption[] options)
-        {
-        }
-
-        /// <summary>Starts a column with a style (records nothing).</summary>
-        public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options)
         {
         }
 

@@ -30,11 +30,6 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>A font with a name.</summary>
-        public Font(string name)
-        {
-            this.name = name;
-        }
     }
 
     /// <summary>
@@ -98,11 +93,6 @@ namespace UnityEngine
 
         /// <summary>The image, or null.</summary>
         public Texture image { get; set; }
-
-        /// <summary>Empty content.</summary>
-        public GUIContent()
-        {
-        }
 
         /// <summary>Text content.</summary>
         public GUIContent(string text)
@@ -222,9 +212,6 @@ namespace UnityEngine
     /// </summary>
     public class GUISkin : ScriptableObject
     {
-        /// <summary>The skin's default font, or null.</summary>
-        public Font font { get; set; }
-
         /// <summary>Style of labels, named "label".</summary>
         public GUIStyle label { get; set; } = BuiltIn("label");
 
@@ -237,15 +224,12 @@ namespace UnityEngine
         /// <summary>Style of text fields, named "textfield".</summary>
         public GUIStyle textField { get; set; } = BuiltIn("textfield");
 
-        /// <summary>Style of windows, named "window".</summary>
-        public GUIStyle window { get; set; } = BuiltIn("window");
-
         /// <summary>Extra styles, found by name.</summary>
         public GUIStyle[] customStyles { get; set; } = new GUIStyle[0];
 
         /// <summary>
         /// The custom style with this name (case ignored), else the built-in style called so
-        /// ("label", "button", "box", "textfield", "window"), else null.
+        /// ("label", "button", "box", "textfield"), else null.
         /// </summary>
         public GUIStyle FindStyle(string styleName)
         {
@@ -273,8 +257,6 @@ namespace UnityEngine
                     return box;
                 case "textfield":
                     return textField;
-                case "window":
-                    return window;
                 default:
                     return null;
             }

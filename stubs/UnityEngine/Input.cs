@@ -120,11 +120,6 @@ namespace UnityEngine
             return held.Contains(key);
         }
 
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return false;
-        }
-
         internal static KeyCode FirstKeyDown()
         {
             return down.Count > 0 ? down[0] : KeyCode.None;

@@ -113,11 +113,6 @@ namespace UnityEngine
             this.id = id;
         }
 
-        public static NetworkViewID unassigned
-        {
-            get { return new NetworkViewID(0); }
-        }
-
         public static bool operator ==(NetworkViewID a, NetworkViewID b)
         {
             return a.id == b.id;
@@ -160,7 +155,6 @@ namespace UnityEngine
     public class NetworkView : Behaviour
     {
         public int group;
-        public Component observed;
         internal NetworkViewID id;
 
         public NetworkViewID viewID
@@ -335,11 +329,6 @@ namespace UnityEngine
             {
                 later.Add(delegate { Callback("OnDisconnectedFromServer", NetworkDisconnection.Disconnected); });
             }
-        }
-
-        public static void Disconnect(int timeout)
-        {
-            Disconnect();
         }
 
         /// <summary>
@@ -962,13 +951,11 @@ namespace UnityEngine
     public class HostData
     {
         public bool useNat;
-        public string gameType;
         public string gameName;
         public int connectedPlayers;
         public int playerLimit;
         public string[] ip;
         public int port;
-        public bool passwordProtected;
         public string comment;
     }
 
@@ -1026,7 +1013,6 @@ namespace UnityEngine
                 {
                     string[] f = line.Split('\t');
                     HostData host = new HostData();
-                    host.gameType = gameTypeName;
                     host.gameName = f[1];
                     host.comment = f[2];
                     host.ip = new string[] { "127.0.0.1" };

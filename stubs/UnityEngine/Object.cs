@@ -54,14 +54,6 @@ namespace UnityEngine
             return name + " (" + GetType().Name + ")";
         }
 
-        /// <summary>
-        /// Clones the object's whole tree; the clones are awakened.
-        /// </summary>
-        public static Object Instantiate(Object original)
-        {
-            return Engine.Instantiate(original, null, null);
-        }
-
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
             return Engine.Instantiate(original, position, rotation);
@@ -141,10 +133,6 @@ namespace UnityEngine
         private bool activeSelf = true;
         private Transform myTransform;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -155,11 +143,6 @@ namespace UnityEngine
         public Transform transform
         {
             get { return myTransform; }
-        }
-
-        public GameObject gameObject
-        {
-            get { return this; }
         }
 
         /// <summary>
@@ -188,16 +171,6 @@ namespace UnityEngine
             get { return (Rigidbody)GetComponent(typeof(Rigidbody)); }
         }
 
-        public Collider collider
-        {
-            get { return (Collider)GetComponent(typeof(Collider)); }
-        }
-
-        public NetworkView networkView
-        {
-            get { return (NetworkView)GetComponent(typeof(NetworkView)); }
-        }
-
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
@@ -217,11 +190,6 @@ namespace UnityEngine
             return c;
         }
 
-        public T AddComponent<T>() where T : Component
-        {
-            return (T)AddComponent(typeof(T));
-        }
-
         public Component GetComponent(Type type)
         {
             foreach (Component c in components)
@@ -232,34 +200,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public T GetComponent<T>() where T : Component
-        {
-            return (T)GetComponent(typeof(T));
-        }
-
-        public T GetComponentInChildren<T>() where T : Component
-        {
-            T found = GetComponent<T>();
-            if (found != null)
-            {
-                return found;
-            }
-            foreach (Transform child in transform)
-            {
-                found = child.gameObject.GetComponentInChildren<T>();
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
-        }
-
-        public void SendMessage(string methodName)
-        {
-            SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
         }
 
         public void SendMessage(string methodName, SendMessageOptions options)
@@ -304,8 +244,6 @@ namespace UnityEngine
             set { owner.name = value; }
         }
 
-        public string tag { get; set; }
-
         public NetworkView networkView
         {
             get { return (NetworkView)GetComponent(typeof(NetworkView)); }
@@ -331,21 +269,6 @@ namespace UnityEngine
             get { return (ParticleEmitter)GetComponent(typeof(ParticleEmitter)); }
         }
 
-        public Camera camera
-        {
-            get { return (Camera)GetComponent(typeof(Camera)); }
-        }
-
-        public Light light
-        {
-            get { return (Light)GetComponent(typeof(Light)); }
-        }
-
-        public AudioSource audio
-        {
-            get { return (AudioSource)GetComponent(typeof(AudioSource)); }
-        }
-
         public Component GetComponent(Type type)
         {
             return owner.GetComponent(type);
@@ -353,12 +276,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() where T : Component
         {
-            return owner.GetComponent<T>();
-        }
-
-        public void SendMessage(string methodName, SendMessageOptions options)
-        {
-            owner.SendMessage(methodName, null, options);
+            return (T)owner.GetComponent(typeof(T));
         }
 
         /// <summary>
@@ -402,22 +320,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             return Engine.StartCoroutine(this, routine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            Engine.StopCoroutines(this);
-        }
-
-        public void Invoke(string methodName, float time)
-        {
-            StartCoroutine(InvokeLater(methodName, time));
-        }
-
-        private IEnumerator InvokeLater(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            Engine.SendToComponent(this, methodName, new object[0]);
         }
     }
 
@@ -474,12 +376,6 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent)
         {
             type0 = requiredComponent;
-        }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2)
-        {
-            type0 = requiredComponent;
-            type1 = requiredComponent2;
         }
 
         public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
