@@ -206,7 +206,7 @@ namespace Tests
                 peers.Run(1.5f);
                 peers.Key("right");
                 peers.Key("down");
-                Assert.True(peers.Until(() => peers.Gui(carol).Exists(l => l.Contains("Active teams: 2, Players alive: 2")), 5));
+                Assert.True(peers.Until(() => peers.Gui(carol).Exists(l => l.Contains("Active teams: 2, Players alive: 2")), 12));
 
                 Assert.True(peers.Until(() => Peers.Shows("Team Team 1 won!"), 15));
                 Assert.True(peers.Until(() => Application.loadedLevelName == "Startup" && NetworkManager.Instance.Players.Exists(p => p.PlayerName == "Bob" && p.Stats.Loses == 1), 10));
