@@ -160,6 +160,11 @@ namespace Example
                 {
                     Thread.Sleep((int)wait);
                 }
+                else if (wait < -100)
+                {
+                    // Time spent idle between commands is not made up for with a burst of frames.
+                    framesRun = (long)(clock.ElapsedMilliseconds / (Engine.Step * 1000));
+                }
                 Engine.Frame();
                 framesRun++;
             }
