@@ -369,7 +369,7 @@ namespace UnityEngine
             }
         }
 
-        internal static bool SendToObject(GameObject go, string message, object[] args, bool withInfo)
+        internal static bool SendToObject(GameObject go, string message, object[] args)
         {
             bool received = false;
             foreach (Component c in new List<Component>(go.components))

@@ -423,7 +423,7 @@ namespace UnityEngine
             }
             if (all || (mode == RPCMode.Server && isServer))
             {
-                Engine.SendToObject(view.gameObject, name, args, true);
+                Engine.SendToObject(view.gameObject, name, args);
             }
         }
 
@@ -431,7 +431,7 @@ namespace UnityEngine
         {
             if ((isServer || connected) && target.index == self)
             {
-                Engine.SendToObject(view.gameObject, name, args, true);
+                Engine.SendToObject(view.gameObject, name, args);
             }
             else if (isServer || connected)
             {
@@ -644,7 +644,7 @@ namespace UnityEngine
             currentInfo = info;
             try
             {
-                if (!Engine.SendToObject(view.gameObject, m.name, m.args, true))
+                if (!Engine.SendToObject(view.gameObject, m.name, m.args))
                 {
                     Debug.LogWarning(string.Format("RPC {0}: no such method on {1}", m.name, view.gameObject.name));
                 }

@@ -213,7 +213,7 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             object[] args = value == null ? new object[0] : new object[] { value };
-            bool received = Engine.SendToObject(this, methodName, args, false);
+            bool received = Engine.SendToObject(this, methodName, args);
             if (!received && options == SendMessageOptions.RequireReceiver)
             {
                 Debug.LogError(string.Format("SendMessage {0} has no receiver!", methodName));
