@@ -1238,6 +1238,7 @@ public class MainConfig : MonoBehaviour
                 SimpleChat.Instance.SendNetworkMessage(PlayerSelfData.PlayerName, "closed server");
                 JoinTeam(null, PlayerSelfData);
                 MasterServer.UnregisterHost();
+                Network.Disconnect();
                 GameData.Teams.Clear();
             }
         }

@@ -400,13 +400,13 @@ public class NetworkManager : MonoBehaviour
         log.DebugFormat("Trying to register user: {0} {1}:{2}", playerName, networkPlayer.ipAddress, networkPlayer.port);
 
         networkPlayers.Add(networkPlayer);
-        mapIDsPlayers.Add(playerID, playerData);
+        mapIDsPlayers[playerID] = playerData;
 
-        // Set the network player data, only important when using the standalone server
-        if(isStandaloneServer)
+        // Set the network player data, only important on the server
+        if(Network.isServer)
         {
             playerData.NetworkPlayer = networkPlayer;
-            networkPlayerData.Add(networkPlayer, playerData);
+            networkPlayerData[networkPlayer] = playerData;
         }
 
 
@@ -509,12 +509,17 @@ public class NetworkManager : MonoBehaviour
     void OnPlayerDisconnected(NetworkPlayer player)
     {
         networkPlayers.Remove(player);
-        PlayerData playerData = this.GetPlayer(player);
+        PlayerData playerData;
+        networkPlayerData.TryGetValue(player, out playerData);
+        networkPlayerData.Remove(player);
         RenraVelNetwork.Instance.RemovePlayer(player);
 
-        // Leave team
-        MainConfig.Instance.networkView.RPC("RPCJoinTeam", RPCMode.All, "", playerData.UniqueID);
-        networkView.RPC("RPCOnPlayerDisconnected", RPCMode.All, playerData.UniqueID);
+        // Leave team; a player who dropped before his registration arrived has none to leave
+        if (playerData != null)
+        {
+            MainConfig.Instance.networkView.RPC("RPCJoinTeam", RPCMode.All, "", playerData.UniqueID);
+            networkView.RPC("RPCOnPlayerDisconnected", RPCMode.All, playerData.UniqueID);
+        }
 
         log.InfoFormat("Player disconnected {0}:{1}, currently {2} players online", player.ipAddress, player.port, networkPlayers.Count);
 

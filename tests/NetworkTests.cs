@@ -78,8 +78,19 @@ namespace Tests
                 Assert.True(Peers.Shows("Directly connectable public IP address."));
                 peers.Click("Start Server");
                 Assert.True(peers.Until(() => master.Count("Registered RenraVelUMTRON_MP 'TheOnlyGame-JoinIn!!!'") == 2 && Peers.Shows("Stop Server"), 5));
+
+                // Two players join her server and see each other; one who quits is gone from it
+                Peers.Child bob = peers.Player("Bob");
+                Peers.Child carol = peers.Player("Carol");
+                Assert.True(peers.Until(() => Peers.Shows("Users online: 2"), 15));
+                Assert.True(peers.Until(() => peers.Gui(carol).Exists(l => l.Contains("Users online: 2")), 10));
+                bob.Process.StandardInput.Close();
+                Assert.True(peers.Until(() => Peers.Shows("Users online: 1 (Carol)"), 10));
+
                 peers.Click("Stop Server");
                 Assert.True(peers.Until(() => master.Count("Dropped RenraVelUMTRON_MP 'TheOnlyGame-JoinIn!!!'") == 2, 5));
+                Assert.True(peers.Until(() => peers.Gui(carol).Contains("[button] [L]ogin"), 10));
+                Assert.Empty(Engine.Errors);
             }
         }
 
