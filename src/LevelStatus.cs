@@ -399,7 +399,7 @@ public class LevelStatus : MonoBehaviour
 		
 	void UpdateCyclePositions()
 	{
-		foreach (CycleParameters player in players)
+		foreach (CycleParameters player in playersList)
 		{
 			if (player != null)
 			{

@@ -492,7 +492,7 @@ public class MoveCycleDigitally : MonoBehaviour
         lastPosition = lastCyclePosition;
 
         // Set walls orientation
-        if (Mathf.Round(myTransform.eulerAngles.y) == 0)
+        if (Mathf.Round(myTransform.eulerAngles.y) % 360 == 0)
         {
             dirZ = 0.5f;
             dirX = 0.0f;
@@ -679,8 +679,10 @@ public class MoveCycleDigitally : MonoBehaviour
     [RPC]
     public void RPCChangeSpeedStart(float changeAmount)
     {
+        // Only the first of overlapping changes keeps the pitch to go back to.
+        if (currentVelocity == standardGameVelocity)
+            originalPitch = engineSound.pitch;
         currentVelocity += changeAmount;
-        originalPitch = engineSound.pitch;
         engineSound.pitch += changeAmount * 0.01f;
     }
 

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Linq;
 
 public partial class PlayerData
 {
@@ -24,8 +25,7 @@ public partial class PlayerData
     private PlayerStats stats;
 	
 	/// <summary>
-	/// Every type starts at zero, so it is listed as available until a first use drops it to minus
-	/// one.
+	/// Every type starts at zero, which is not listed as available.
 	/// </summary>
 	private Dictionary<PowerUp.PowerUpType, int> powerUps = new Dictionary<PowerUp.PowerUpType, int>()
 	{
@@ -167,8 +167,7 @@ public partial class PlayerData
 	}
 	
 	/// <summary>
-	/// Using an absent type is ignored; a count that reaches zero removes the key, so only positive
-	/// or negative counts stay listed.
+	/// Using an absent type is ignored; a count that reaches zero or below removes the key.
 	/// </summary>
 	public void UsePowerUp(PowerUp.PowerUpType type)
 	{
@@ -176,19 +175,20 @@ public partial class PlayerData
 		{
 			powerUps[type] = powerUps[type] - 1;
 
-			if(powerUps[type] == 0)
+			if(powerUps[type] <= 0)
 				powerUps.Remove(type);
 		}
 	}
 	
 	/// <summary>
-	/// Returns a copy of the keys, so callers may change power-ups while iterating it.
+	/// Returns a copy of the keys with a positive count, so callers may change power-ups while
+	/// iterating it.
 	/// </summary>
 	public List<PowerUp.PowerUpType> AvailablePowerUps
 	{
 		get
 		{
-			List<PowerUp.PowerUpType> availablePowerups = new List<PowerUp.PowerUpType>(powerUps.Keys);
+			List<PowerUp.PowerUpType> availablePowerups = new List<PowerUp.PowerUpType>(powerUps.Keys.Where(type => powerUps[type] > 0));
 			return availablePowerups;
 		}
 	}

@@ -23,7 +23,7 @@ public class PowerUpCollision : MonoBehaviour
     {
         if(collision.relativeVelocity.magnitude > 1.0f)
         {
-            powerUpBounce.volume = Mathf.Min(4F, collision.relativeVelocity.magnitude);
+            powerUpBounce.volume = Mathf.Min(4F, collision.relativeVelocity.magnitude) / 4F;
             SoundManager.Instance.Play(powerUpBounce);
         }
     }

@@ -69,10 +69,14 @@ public class Projectile : MonoBehaviour {
 		// the RPCs, so every hit is decided in one place.
 		if(GameData.Instance.IsNetworkActive && GameData.Instance.IsStandaloneServer) {
 			this.HandleCollision(collider);
-			// The position is sent before the hit so clients explode at the server's spot. The hit
-			// collider needs a NetworkView because its viewID is sent.
+			// The position is sent before the hit so clients explode at the server's spot. A hit
+			// collider with no NetworkView has no viewID to send, so clients just explode.
 			networkView.RPC("RPCHandlePosUpdate", RPCMode.Others, this.myTransform.position);
-			networkView.RPC("RPCHandleCollision", RPCMode.Others, collider.networkView.viewID);
+			if(collider.networkView != null) {
+				networkView.RPC("RPCHandleCollision", RPCMode.Others, collider.networkView.viewID);
+			} else {
+				networkView.RPC("Explode", RPCMode.Others, false);
+			}
 			return;
 		}
 		
@@ -153,6 +157,7 @@ public class Projectile : MonoBehaviour {
 		Explode(false);
 	}
 	
+	[RPC]
 	public void Explode(bool hasHitWall) {
 		// The lifetime timer and a collision can both call Explode; this flag makes the explosion
 		// run only once.

@@ -174,13 +174,13 @@ public class SmoothFollowSide : MonoBehaviour
     {
         // Turn keys snap the offset straight to the new side, so the Lerp above leaves it
         // unchanged. It only eases later changes of leftRightRotation from a scale switch. If both
-        // sides are pressed in one frame, the d/left branch runs last and wins.
-        if (Input.GetKeyDown("a") || Input.GetKeyDown("right")) {
+        // sides are pressed in one frame, the d/right branch runs last and wins.
+        if (Input.GetKeyDown("a") || Input.GetKeyDown("left")) {
             rotationDirection = -1.0f;
             currentLeftRightRotation = rotationDirection * leftRightRotation;
         }
         
-        if (Input.GetKeyDown("d") || Input.GetKeyDown("left")) {
+        if (Input.GetKeyDown("d") || Input.GetKeyDown("right")) {
             rotationDirection =  1.0f;
             currentLeftRightRotation = rotationDirection * leftRightRotation;                                
         }

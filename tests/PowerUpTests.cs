@@ -53,7 +53,7 @@ namespace Tests
             Assert.True(Until(() => icon.rigidbody.IsSleeping()));
             Assert.True(icon.transform.position.y < 1.5f);
             Assert.True(powerUp.powerUpBounce.isPlaying);
-            Assert.Equal(4f, powerUp.powerUpBounce.volume);
+            Assert.Equal(1f, powerUp.powerUpBounce.volume);
 
             Assert.True(Until(() => powerUp == null));
             Assert.True(All<AudioSource>().Single(s => s.name == "PowerUpExplosion(Clone)").isPlaying);
@@ -93,6 +93,11 @@ namespace Tests
             cycle.position = start;
             Harness.Key("down");
             Assert.Equal(25f, move.CurrentVelocity);
+            // A speed-up within the slow-down: once both end, the engine sounds as before
+            Harness.Key("w");
+            Harness.Wait(5.1f);
+            Assert.Equal(1f, engine.pitch);
+            cycle.position = start;
 
             Harness.Key("space");
             Assert.True(level.cameraJump.gameObject.active);
@@ -186,20 +191,22 @@ namespace Tests
             Assert.Contains("[label] Team " + enemy.PlayerData.Team.TeamName, GUIHost.LastFrame);
             Assert.Contains("[label] " + self.PlayerName + ": Alive", GUIHost.LastFrame);
             Assert.Contains("[label] " + enemy.PlayerData.PlayerName + ": Alive", GUIHost.LastFrame);
-            Assert.Equal("[label image] Digit 0", After("[label image] HUD Jump"));
+            Assert.DoesNotContain("[label image] HUD Smoke", GUIHost.LastFrame);
 
-            PowerUp powerUp = level.powerUps[(int)PowerUp.PowerUpType.Jump];
+            // Smoke used before any was collected, then one collected
+            Harness.Key("f");
+            PowerUp powerUp = level.powerUps[(int)PowerUp.PowerUpType.Smoke];
             cycle.position = powerUp.transform.position + new Vector3(0, 0.6f, -4);
             Harness.Frames(10);
-            Assert.Equal("[label image] Digit 1", After("[label image] HUD Jump"));
-            Assert.Equal("[label image] Digit 0", After("[label image] HUD SloMo"));
+            Assert.Equal("[label image] Digit 1", After("[label image] HUD Smoke"));
+            Assert.DoesNotContain("[label image] HUD SloMo", GUIHost.LastFrame);
 
             // The player crashes into the arena wall
             cycle.position = new Vector3(-16, 0.6f, 198);
             Harness.Frames(2);
             Assert.True(GUIHost.Drew(self.PlayerName + " did not respect the arena walls"));
             Assert.Contains("[label] " + self.PlayerName + ": Dead", GUIHost.LastFrame);
-            Assert.False(GUIHost.Drew("Velocity") || GUIHost.Drew("HUD Jump"));
+            Assert.False(GUIHost.Drew("Velocity") || GUIHost.Drew("HUD Smoke"));
             Harness.Click("Overview");
             Assert.True(level.cameraOverview.gameObject.active);
             Assert.False(level.cameraMain.gameObject.active);
