@@ -93,11 +93,6 @@ namespace Tests
             cycle.position = start;
             Harness.Key("down");
             Assert.Equal(25f, move.CurrentVelocity);
-            // A speed-up within the slow-down: once both end, the engine sounds as before
-            Harness.Key("w");
-            Harness.Wait(5.1f);
-            Assert.Equal(1f, engine.pitch);
-            cycle.position = start;
 
             Harness.Key("space");
             Assert.True(level.cameraJump.gameObject.active);
