@@ -63,7 +63,7 @@ public class CycleCollisions : MonoBehaviour
 
         // Power-ups are checked separately, so a collider carrying both PowerUp and
         // PowerUpCollision is collected but never crashes the cycle.
-        if ((PowerUp)collider.GetComponent(typeof(PowerUp)) != null)
+        if (collider.GetComponent(typeof(PowerUp)) != null)
         {
             if (GameData.Instance.IsStandaloneServer)
             {

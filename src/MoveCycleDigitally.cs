@@ -267,14 +267,14 @@ public class MoveCycleDigitally : MonoBehaviour
         else if (Input.GetKeyDown("left")) // Note: Also left arrow
         {
             if (!GameData.Instance.IsNetworkActive)
-                Turn((int)-1);
-            SendTurnToNetwork((int)-1);                   
+                Turn(-1);
+            SendTurnToNetwork(-1);                   
         }
         else if (Input.GetKeyDown("right"))
         {
             if (!GameData.Instance.IsNetworkActive)
-                Turn((int)1);
-            SendTurnToNetwork((int)1);
+                Turn(1);
+            SendTurnToNetwork(1);
         }
     }
 

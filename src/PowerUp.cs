@@ -109,7 +109,7 @@ public class PowerUp : MonoBehaviour
 
         SphereCollider sphereCollider = (SphereCollider)collider;
         sphereCollider.center = new Vector3(0, -5, 0);
-        ((SphereCollider)collider).radius = 0;
+        sphereCollider.radius = 0;
 
         icon.rigidbody.isKinematic = false;
         icon.rigidbody.AddForce(0, 8, 0, ForceMode.VelocityChange);
