@@ -283,7 +283,6 @@ public class MoveCycleDigitally : MonoBehaviour
         if (GameData.Instance.IsNetworkActive)
         {
             Vector3 pos = transform.position;
-            Quaternion rot = transform.rotation;
 
             networkView.RPC("RPCTurn", RPCMode.Server, pos, direction);
         }
