@@ -620,7 +620,7 @@ public class MainConfig : MonoBehaviour
         if (GameData.Instance.IsNetworkActive)
         {
             log.Debug("Removing old buffered RPCs");
-            Network.RemoveRPCsInGroup(1);
+            Network.RemoveRPCsInGroup(NetworkManager.Instance.CurrentLobbyGroup);
         }
         netWorkCreator = true;
         if (GameData.Instance.IsNetworkActive)

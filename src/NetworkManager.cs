@@ -532,8 +532,8 @@ public class NetworkManager : MonoBehaviour
             GameData.Instance.Teams.Clear();
             // Remove all RPC calls
             Network.RemoveRPCsInGroup(NetworkManager.NV_GROUP_MANAGER);
-            Network.RemoveRPCsInGroup(1);
-            Network.RemoveRPCsInGroup(2);
+            Network.RemoveRPCsInGroup(CurrentLobbyGroup);
+            Network.RemoveRPCsInGroup(CurrentChatGroup);
         }
 
         Network.DestroyPlayerObjects(player);
