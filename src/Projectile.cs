@@ -92,8 +92,8 @@ public class Projectile : MonoBehaviour {
 	
 	[RPC]
 	public void RPCHandleCollision(NetworkViewID viewID) {
-		NetworkView colllisionNetworkView = NetworkView.Find(viewID);
-		HandleCollision(colllisionNetworkView.collider);
+		NetworkView collisionNetworkView = NetworkView.Find(viewID);
+		HandleCollision(collisionNetworkView.collider);
 	}
 	
 	private void HandleCollision(Collider collider) {
