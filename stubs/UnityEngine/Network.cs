@@ -304,7 +304,7 @@ namespace UnityEngine
             TcpClient client = MasterServer.Open(ip, remotePort);
             if (client == null)
             {
-                later.Add(delegate { Engine.Broadcast("OnFailedToConnect", new object[] { NetworkConnectionError.ConnectionFailed }); });
+                Later("OnFailedToConnect", NetworkConnectionError.ConnectionFailed);
                 return NetworkConnectionError.NoError;
             }
             server = new Link();
@@ -739,7 +739,7 @@ namespace UnityEngine
             }
             catch (Exception e)
             {
-                if (!(e is IOException || e is SocketException || e is ObjectDisposedException || e is InvalidOperationException))
+                if (!IsConnectionError(e))
                 {
                     throw;
                 }
@@ -775,7 +775,7 @@ namespace UnityEngine
             }
             catch (Exception e)
             {
-                if (!(e is IOException || e is SocketException || e is ObjectDisposedException || e is InvalidOperationException))
+                if (!IsConnectionError(e))
                 {
                     throw;
                 }
@@ -813,6 +813,14 @@ namespace UnityEngine
                 }
                 inbox.Enqueue(m);
             }
+        }
+
+        /// <summary>
+        /// What a socket throws when its connection is gone; any other exception is a fault.
+        /// </summary>
+        private static bool IsConnectionError(Exception e)
+        {
+            return e is IOException || e is SocketException || e is ObjectDisposedException || e is InvalidOperationException;
         }
 
         private static void WriteArg(BinaryWriter w, object arg)
